@@ -1,0 +1,11 @@
+namespace CalviRen_UI.enums
+{
+    public abstract class Enumerations
+    {
+        public enum View
+        {
+            PROPERTYVIEW,
+            FILTERVIEW
+        }
+    }
+}
