@@ -21,12 +21,12 @@ namespace CalviRen.commands
             Document doc = uidoc.Document;
 
             TalteNex.Basics.auth.M2M.AuthConfig = new TalteNex.Basics.auth.AuthConfig(
-                authority: "https://auth-server.example",
-                redirectUri: null,
+                apiHost: "https://auth-server.example",
+                baseRoute: null,
                 clientId: "YOUR_CLIENT_ID",
                 clientSecret: "YOUR_CLIENT_SECRET",
                 scopes: "galnerel_product_data_read galnerel_revit_file_read galnerel_revit_file_write galnerel_revit_file_delete galnerel_plugin_version_read",
-                cacheConfig: null);
+                vault: null);
 
             Task.Run(async () =>
             {

@@ -83,7 +83,7 @@ namespace CalviRen.externalEventHandler
 
         private bool ImportIsRequired(Document doc)
         {
-            CableTrayType ct = RevitUtils.GetCableTrayType(doc, CableTrayShape.Ladder, default_type_position: true);
+            CableTrayType ct = RevitUtils.GetCableTrayType(doc, CableTrayShape.Ladder, isWithFittings: true);
 
             Parameter kst_article = DataDictionary.GetTypeParameter(ct, "productCode");
 
@@ -118,8 +118,8 @@ namespace CalviRen.externalEventHandler
 
         private static void CreateNewDefaultCableTrayType(Document doc)
         {
-            CableTrayType defaultType = RevitUtils.GetCableTrayType(doc, CableTrayShape.Basket, default_type_position:true);
-            CableTrayType ladderType = RevitUtils.GetCableTrayType(doc, CableTrayShape.Ladder, default_type_position: true);
+            CableTrayType defaultType = RevitUtils.GetCableTrayType(doc, CableTrayShape.Basket, isWithFittings:true);
+            CableTrayType ladderType = RevitUtils.GetCableTrayType(doc, CableTrayShape.Ladder, isWithFittings: true);
             if (defaultType != null && ladderType != null)
                 return;
 

@@ -2,7 +2,7 @@ using Autodesk.Revit.DB;
 
 namespace CalviRen.math
 {
-    public class XYZMath
+    public static class XYZMath
     {
         public static XYZ DirectionalVector(XYZ pointA, XYZ pointB)
         {
@@ -57,7 +57,7 @@ namespace CalviRen.math
 
             return intersectionPoint;
         }
-        public static XYZ LineLineIntersection(Curve c1, Curve c2)
+        public static XYZ LineLineIntersection(this Curve c1, Curve c2)
         {
             XYZ p1 = c1.GetEndPoint(0);
             XYZ p2 = c1.GetEndPoint(1);

@@ -7,5 +7,6 @@ namespace CalviRen
         public static string PRODUCT_DATA = DATA + "ProductData.json";
         public static string BACKUP_LADDER = DATA + "BackUpLadder.rvt";
         public static string FITTINGS = DATA + "GARSATRO\\";
+        public static string SETTINGS = DATA + "Settings.json";
     }
 }

@@ -5,7 +5,7 @@ using System.Numerics;
 
 namespace CalviRen.predicates
 {
-    public class Predicates3D
+    public static class Predicates3D
     {
         public enum Collinearity
         {
@@ -35,7 +35,7 @@ namespace CalviRen.predicates
         /// <summary>
         /// Here we check if the given lines are perpendicular.
         /// </summary>
-        public static Perpendicularity CheckPerpendicularity(XYZ curve1A, XYZ curve1B, XYZ curve2A, XYZ curve2B)
+        public static Perpendicularity CheckPerpendicularity(this XYZ curve1A, XYZ curve1B, XYZ curve2A, XYZ curve2B)
         {
             XYZ vector1 = XYZMath.DirectionalVector(curve1A, curve1B);
             XYZ vector2 = XYZMath.DirectionalVector(curve2A, curve2B);
@@ -49,7 +49,7 @@ namespace CalviRen.predicates
         /// <summary>
         /// This predicate checks if the selected XYZ is placed on the curve line segment
         /// </summary>
-        public static PointOnLineSegment XYZonCurve(XYZ point, Curve curve)
+        public static PointOnLineSegment XYZonCurve(this XYZ point, Curve curve)
         {
             return XYZonCurve(point, curve.GetEndPoint(0), curve.GetEndPoint(1));
         }
@@ -58,7 +58,7 @@ namespace CalviRen.predicates
         /// <summary>
         /// This predicate checks if the selected XYZ is placed on the curve line segment
         /// </summary>
-        public static PointOnLineSegment XYZonCurve(XYZ point, XYZ curvePointA, XYZ curvePointB)
+        public static PointOnLineSegment XYZonCurve(this XYZ point, XYZ curvePointA, XYZ curvePointB)
         {
             if (point.IsAlmostEqualTo(curvePointA) || point.IsAlmostEqualTo(curvePointB))
             {

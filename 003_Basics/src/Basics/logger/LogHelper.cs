@@ -47,8 +47,9 @@ namespace TalteNex.Basics.logger
         private static readonly ILog log = LogManager.GetLogger(typeof(LogHelper));
         
         // INFO LOG
-        public static void LogInfo(string className, string methodName, string message)
+        public static void LogInfo(string className, string methodName, string message, string package = null)
         {
+            if (package != null) message = "[" + package + "] " + message;
             Debug.WriteLine(className + " > " + methodName + "(): " + message);
             log.Info(className + " > " + methodName + "(): " + message);
         }
@@ -60,8 +61,9 @@ namespace TalteNex.Basics.logger
         }
 
         // ERROR LOG
-        public static void LogError(string className, string methodName, string message)
+        public static void LogError(string className, string methodName, string message, string package = null)
         {
+            if (package != null) message = "[" + package + "] " + message;
             Debug.WriteLine(className + " > " + methodName + "(): " + message);
             log.Error(className + " > " + methodName + "(): " + message);
         }

@@ -17,7 +17,7 @@ using static Autodesk.Revit.DB.SpecTypeId;
 
 namespace CalviRen.utils
 {
-    public abstract class RevitUtils
+    public static class RevitUtils
     {
         /// <summary>
         /// Retrieves a cable tray type from the document based on its shape type and WhereElementIsElementType.
@@ -80,7 +80,7 @@ namespace CalviRen.utils
         /// <param name="cableTray">The revit element instance</param>
         /// <param name="endpoint">The endpoint to match</param>
         /// <returns>The corresponding connector</returns>
-        public static Connector GetConnectorOfEndPoint(CableTray cableTray, XYZ endpoint)
+        public static Connector GetConnectorOfEndPoint(this CableTray cableTray, XYZ endpoint)
         {
             foreach (Connector connector in cableTray.ConnectorManager.Connectors)
                 if (connector.Origin.IsAlmostEqualTo(endpoint))

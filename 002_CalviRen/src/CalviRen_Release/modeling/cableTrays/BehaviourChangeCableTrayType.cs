@@ -41,7 +41,7 @@ namespace CalviRen.modeling.cableTrays
                 {
                     pickedObjects = RevitUISelection.SelectElements(_uidoc, new CableTraySelectionFilter(), "Pick Cable trays");
                 }
-                catch (OperationCanceledException)
+                catch (Autodesk.Revit.Exceptions.OperationCanceledException)
                 {
                     return;
                 }

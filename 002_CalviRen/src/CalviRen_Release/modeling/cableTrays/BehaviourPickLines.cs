@@ -45,7 +45,7 @@ namespace CalviRen.modeling.cableTrays
                 {
                     pickedObjects = RevitUISelection.SelectElements(_uidoc, new LineSelectionFilter(), "Pick Model Lines");
                 }
-                catch (OperationCanceledException)
+                catch (Autodesk.Revit.Exceptions.OperationCanceledException)
                 {
                     return;
                 }

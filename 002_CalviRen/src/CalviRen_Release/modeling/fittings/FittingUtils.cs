@@ -51,7 +51,7 @@ namespace CalviRen.modeling.fittings
                 {
                     XYZ intersectionPoint = curve2Fit.LineLineIntersection(otherCurve);
                     if (intersectionPoint == null) continue;
-                    if (intersectionPoint.XYZonCurve(curve2Fit) == Predicates3D.PointOnLineSegment.NONE
+                    if (intersectionPoint.XYZonCurve(curve2Fit) == Predicates3D.PointOnLineSegment.ON_LINE
                         && intersectionPoint.XYZonCurve(otherCurve) == Predicates3D.PointOnLineSegment.ON_LINE)
                     {
                         IntersectinCableTrays.Add(intersectionPoint, ct);

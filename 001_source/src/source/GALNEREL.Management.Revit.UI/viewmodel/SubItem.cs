@@ -1,0 +1,8 @@
+namespace CalviRen_UI.ViewModel
+{
+    /// <summary>
+    /// Element type of ItemMenu.SubItems.
+    /// </summary>
+    public class SubItem {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalviRen.sharedParameter.interfaces
+{
+    public interface IParameterIO
+    {
+        void AddParametersToCategories(string definitionGroupName, string pathOfNewDefinitionFile);
+    }
+}

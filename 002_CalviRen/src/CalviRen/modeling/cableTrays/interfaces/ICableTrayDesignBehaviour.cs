@@ -1,0 +1,7 @@
+namespace CalviRen.modeling.cableTrays.interfaces
+{
+    public interface ICableTrayDesignBehaviour
+    {
+        void DesignCableTrays();
+    }
+}

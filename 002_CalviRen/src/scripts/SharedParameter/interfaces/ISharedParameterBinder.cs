@@ -1,0 +1,7 @@
+namespace CalviRen.sharedParameter.interfaces
+{
+    public interface ISharedParameterBinder
+    {
+        void BindDefinitionsToCategorySet();
+    }
+}
