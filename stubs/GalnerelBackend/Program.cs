@@ -39,6 +39,7 @@ namespace GalnerelBackend
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(prefix);
+            listener.Prefixes.Add($"http://localhost:{args[0]}/");
             listener.Start();
             Console.WriteLine($"GALNEREL backend stand-in listening on {prefix}");
             Console.Out.Flush();
