@@ -28,11 +28,11 @@ namespace CalviRen.commands
             cabTrayParams.Add(new ExternalParameter("Article", CommonTypes.Text, Guid.Parse("ebb9ebac-a56c-4a8f-9050-1423919c76b7")));
             cabTrayParams.Add(new ExternalParameter("Cross section area", CommonTypes.Area, Guid.Parse("fcf74e4e-a8d6-4631-b86e-0e2988db6a63")));
             cabTrayParams.Add(new ExternalParameter("Distributed load control cable", CommonTypes.LinearForce, Guid.Parse("7bcdb2e5-1bbb-435e-9232-d6dffe0850aa")));
-            cabTrayParams.Add(new ExternalParameter("Distributed load line cable", CommonTypes.LinearForce, Guid.Parse("3edc9fc3-5340-43e3-8231-03d000ee32fe")));
-            cabTrayParams.Add(new ExternalParameter("Product manufacturer", CommonTypes.Text, Guid.Parse("005a88c3-2111-47cc-b394-0c9fc0c19116")));
+            cabTrayParams.Add(new ExternalParameter("Distributed load power cable", CommonTypes.LinearForce, Guid.Parse("3edc9fc3-5340-43e3-8231-03d000ee32fe")));
+            cabTrayParams.Add(new ExternalParameter("Product Manufacturer", CommonTypes.Text, Guid.Parse("005a88c3-2111-47cc-b394-0c9fc0c19116")));
             cabTrayParams.Add(new ExternalParameter("Material thickness", CommonTypes.Length, Guid.Parse("444ff3a4-7a43-4533-b540-20d55879430c")));
             cabTrayParams.Add(new ExternalParameter("Maximum length", CommonTypes.Length, Guid.Parse("4667c864-4c91-4e01-b3ad-a2e3487236cc")));
-            cabTrayParams.Add(new ExternalParameter("Maximum Load", CommonTypes.Force, Guid.Parse("109c3eb2-cbc3-43ce-ac60-bf366ff2c8c2")));
+            cabTrayParams.Add(new ExternalParameter("Maximum load", CommonTypes.Force, Guid.Parse("109c3eb2-cbc3-43ce-ac60-bf366ff2c8c2")));
             cabTrayParams.Add(new ExternalParameter("Product category", CommonTypes.Text, Guid.Parse("b44c1b9b-ff65-4a59-96f7-3fc81a4073c1")));
             cabTrayParams.Add(new ExternalParameter("Product description", CommonTypes.Text, Guid.Parse("14c7a740-e294-4e32-ae3b-94d5918e8361")));
             cabTrayParams.Add(new ExternalParameter("Product material", CommonTypes.Text, Guid.Parse("78a208dd-50ed-4a95-8bff-d3516eb7b5e2")));
