@@ -46,7 +46,7 @@ namespace CalviRen.commands
             return Result.Succeeded;
         }
 
-        private void RemoveFilesFromSystem(FileMetaData[] filesToDelete, string directory)
+        internal static void RemoveFilesFromSystem(FileMetaData[] filesToDelete, string directory)
         {
             string baseDirectory = System.IO.Path.GetFullPath(directory);
             if (!baseDirectory.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using CalviRen.auth;
+using CalviRen.commands;
 using CalviRen.dtos;
 using CalviRen.garsatroProductModel;
 using CalviRen.sharedParameter;
@@ -30,17 +31,7 @@ namespace CalviRen.http
             string directory = GetDataPath(PathReferences.FITTINGS);
             FileMetaData[] localFiles = FileMetaData.GetFileMetaDataOfDirectory(directory, [".rfa", ".csv"]) ?? [];
             FileSyncData fileSyncData = await FileEndpoints.DownloadRevitFiles(REVIT_FAMILIES, directory, new FileMetaDataPayload { LocalFiles = localFiles });
-
-            string baseDirectory = Path.GetFullPath(directory);
-            if (!baseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                baseDirectory += Path.DirectorySeparatorChar;
-
-            foreach (FileMetaData file in fileSyncData.DeletedFiles)
-            {
-                string path = Path.GetFullPath(Path.Combine(baseDirectory, file.Name));
-                if (path.StartsWith(baseDirectory, StringComparison.OrdinalIgnoreCase) && File.Exists(path))
-                    File.Delete(path);
-            }
+            CmdApiTest.RemoveFilesFromSystem(fileSyncData.DeletedFiles, directory);
         }
 
         public static async Task<bool> CheckWhetherLocalDataIsOutdated()
