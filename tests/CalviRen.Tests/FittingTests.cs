@@ -113,8 +113,14 @@ namespace CalviRen.Tests
 
             Assert.Equal(type.Id, new CableTrayTypeValidator(doc, product).GetCableTrayType().Id);
             Assert.Equal(types, All<CableTrayType>(doc).Count);
-            var trough = new CableTrayProduct { article = "RC 60-300", revitType = "Trough" };
-            Assert.Contains("BackUpLadder.rvt", Assert.Throws<Exception>(() => new CableTrayTypeValidator(doc, trough).GetCableTrayType()).Message);
+
+            // no type of the product's shape: the types of the shipped BackUpLadder.rvt are copied in, and deleted after
+            Document empty = new Project().Doc;
+            var validator = new CableTrayTypeValidator(empty, new CableTrayProduct { article = "RC 60-300", revitType = "Trough" });
+            Assert.Equal(CableTrayShape.Trough, validator.GetCableTrayType().ShapeType);
+            validator.DeleteBackUpTypeIDs();
+            Assert.Equal(new[] { "RC 60-300" }, All<CableTrayType>(empty).Select(t => t.Name));
+            Assert.Empty(All<CableTray>(empty));
         }
     }
 }

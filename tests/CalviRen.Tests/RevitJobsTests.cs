@@ -18,9 +18,6 @@ namespace CalviRen.Tests
 {
     public class RevitJobsTests
     {
-        const string BackUpLadder = "{\"cableTrayTypes\":[{\"name\":\"Ladder\",\"shape\":\"Ladder\"},{\"name\":\"Basket\",\"shape\":\"Basket\"}]," +
-            "\"cableTrays\":[{\"type\":\"Ladder\",\"start\":[0,0,0],\"end\":[10,0,0]},{\"type\":\"Basket\",\"start\":[0,5,0],\"end\":[10,5,0]}]}";
-
         static List<T> All<T>(Document doc) where T : Element => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToList();
 
         static CableTrayType Type(Document doc, string name) => All<CableTrayType>(doc).Single(t => t.Name == name);
@@ -32,10 +29,7 @@ namespace CalviRen.Tests
         static Project SetUpProject()
         {
             var project = new Project();
-            string backup = AddIn.DataPath("BackUpLadder.rvt");
-            File.WriteAllText(backup, BackUpLadder);
-            try { new ExternalEventHandler_SetUpProject().Execute(project.UiApp); }
-            finally { File.Delete(backup); }
+            new ExternalEventHandler_SetUpProject().Execute(project.UiApp);
             return project;
         }
 
@@ -45,7 +39,7 @@ namespace CalviRen.Tests
             Project project = SetUpProject();
             Document doc = project.Doc;
 
-            Assert.Equal(new[] { "Basket", "Ladder" }, All<CableTrayType>(doc).Select(t => t.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Basket", "Ladder", "Trough" }, All<CableTrayType>(doc).Select(t => t.Name).OrderBy(n => n));
             Assert.Empty(All<CableTray>(doc));
             foreach (CableTrayType type in All<CableTrayType>(doc))
                 foreach (string key in new[] { "productCode", "productManufacturer", "crossSectionArea", "width", "assemblingInstructionsURL" })
@@ -56,7 +50,7 @@ namespace CalviRen.Tests
             Assert.False(File.Exists(Path.Combine(Folder(doc), "GALNEREL_SharedParameters.txt")));
 
             new ExternalEventHandler_SetUpProject().Execute(project.UiApp);
-            Assert.Equal(2, All<CableTrayType>(doc).Count);
+            Assert.Equal(3, All<CableTrayType>(doc).Count);
             Assert.Equal(lastSync, doc.ProjectInformation.LookupParameter("LastDataSync").AsString());
         }
 
@@ -151,10 +145,10 @@ namespace CalviRen.Tests
             string template = AddIn.DataPath("ScheduleTemplate.rvt");
             var handler = new ExternalEventHandler_CreateSchedule();
 
-            Assert.Contains("ScheduleTemplate.rvt", Assert.Throws<Exception>(() => handler.Execute(project.UiApp)).Message);
-            File.WriteAllText(template, "{\"schedules\":[{\"name\":\"GARSATRO Schedule\"}]}");
-            try { handler.Execute(project.UiApp); }
-            finally { File.Delete(template); }
+            File.Move(template, template + ".aside");
+            try { Assert.Contains("ScheduleTemplate.rvt", Assert.Throws<Exception>(() => handler.Execute(project.UiApp)).Message); }
+            finally { File.Move(template + ".aside", template); }
+            handler.Execute(project.UiApp);
             Assert.Equal(new[] { "GARSATRO Schedule" }, All<ViewSchedule>(project.Doc).Select(s => s.Name));
         }
 
