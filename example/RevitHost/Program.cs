@@ -52,6 +52,10 @@ namespace RevitHost
                 foreach (Parameter parameter in element.Parameters)
                     Console.WriteLine($"    {parameter.Definition.Name} = {(parameter.StorageType == StorageType.String ? parameter.AsString() : parameter.AsValueString())}");
             }
+
+            // Revit stays open after a command: the work a command starts in the background (CmdApiTest's family sync) gets time to end
+            if (args.Length > 1)
+                System.Threading.Thread.Sleep(3000);
             return 0;
         }
 

@@ -4,13 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using CalviRen.auth;
+using CalviRen.commands;
 using CalviRen.dtos;
 using CalviRen.externalEventHandler;
 using CalviRen.garsatroProductModel;
 using CalviRen.http;
 using CalviRen.sharedParameter;
 using CalviRen_UI.utils;
+using TalteNex.Basics.auth;
 using Xunit;
 
 namespace CalviRen.Tests
@@ -59,6 +63,33 @@ namespace CalviRen.Tests
                 {
                     if (!existed && Directory.Exists(local)) Directory.Delete(local, true);
                     else foreach (string file in mine) File.Delete(Path.Combine(local, file));
+                }
+            }
+        }
+
+        [Fact]
+        public void ApiTest_command_syncs_the_family_files_from_the_backend_in_the_settings()
+        {
+            string local = AddIn.DataPath("GARSATRO"), file = Path.Combine(local, "RB 60.rfa");
+            bool existed = Directory.Exists(local);
+            using (Backend backend = new Backend())
+            {
+                try
+                {
+                    backend.SetFile(FAMILIES + "RB 60.rfa", "rb 60");
+                    string message = "";
+                    Assert.Equal(Result.Succeeded, new CmdApiTest().Execute(new ExternalCommandData(new Project().UiApp), ref message, new ElementSet()));
+                    Assert.Equal(backend.Url, M2M.AuthConfig.ApiHost);
+
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while ((!File.Exists(file) || new FileInfo(file).Length < 5) && watch.Elapsed.TotalSeconds < 10)
+                        Thread.Sleep(50);
+                    Assert.Equal("rb 60", File.ReadAllText(file));
+                }
+                finally
+                {
+                    if (!existed && Directory.Exists(local)) Directory.Delete(local, true);
+                    else File.Delete(file);
                 }
             }
         }

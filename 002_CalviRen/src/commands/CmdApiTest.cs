@@ -20,11 +20,12 @@ namespace CalviRen.commands
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
+            Settings settings = GalnerelService.GetSettingsFromLocalFile();
             TalteNex.Basics.auth.M2M.AuthConfig = new TalteNex.Basics.auth.AuthConfig(
-                apiHost: "https://auth-server.example",
+                apiHost: settings.ApiHost,
                 baseRoute: null,
-                clientId: "YOUR_CLIENT_ID",
-                clientSecret: "YOUR_CLIENT_SECRET",
+                clientId: settings.ClientId,
+                clientSecret: settings.ClientSecret,
                 scopes: "galnerel_product_data_read galnerel_revit_file_read galnerel_revit_file_write galnerel_revit_file_delete galnerel_plugin_version_read",
                 vault: null);
 
