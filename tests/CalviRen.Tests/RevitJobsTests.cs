@@ -42,8 +42,11 @@ namespace CalviRen.Tests
             Assert.Equal(new[] { "Basket", "Ladder", "Trough" }, All<CableTrayType>(doc).Select(t => t.Name).OrderBy(n => n));
             Assert.Empty(All<CableTray>(doc));
             foreach (CableTrayType type in All<CableTrayType>(doc))
+            {
+                Assert.Equal(20, type.Parameters.Cast<Parameter>().Count(p => p.IsShared));
                 foreach (string key in new[] { "productCode", "productManufacturer", "crossSectionArea", "width", "assemblingInstructionsURL" })
                     Assert.True(type.LookupParameter(DataDictionary.GetValue(key))?.IsShared, key);
+            }
             Assert.Equal(Guid.Parse("fa44781c-2f95-48f5-b4e1-772a532598f2"), Type(doc, "Ladder").LookupParameter("Width").GUID);
             string lastSync = doc.ProjectInformation.LookupParameter("LastDataSync").AsString();
             Assert.False(string.IsNullOrEmpty(lastSync));
