@@ -69,7 +69,7 @@ namespace CalviRen.Tests
         }
 
         [Fact]
-        public void JsonIO_writes_camel_case_and_reads_it_back_and_takes_primitives_and_strings()
+        public void JsonIO_writes_camel_case_and_reads_it_back_and_takes_value_types_and_strings()
         {
             string file = Path.Combine(AddIn.NewFolder(), "sample.json");
             JsonIO.WriteJsonFile(new Sample { ApiHost = "http://host", RetryCount = 3 }, file);
@@ -82,6 +82,10 @@ namespace CalviRen.Tests
             Assert.Equal("42", JsonIO.Stringify(42));
             Assert.Equal(42, JsonIO.DeserializeObject<int>("42"));
             Assert.True(JsonIO.DeserializeObject<bool>(JsonIO.Stringify(true)));
+            Assert.Equal(DayOfWeek.Monday, JsonIO.DeserializeObject<DayOfWeek>("1"));
+            Assert.Equal(42, JsonIO.DeserializeObject<int?>("42"));
+            Guid id = Guid.NewGuid();
+            Assert.Equal(id, JsonIO.DeserializeObject<Guid>(JsonIO.Stringify(id)));
             Assert.Equal("plain text", JsonIO.DeserializeObject<string>("plain text")); // taken as it is, not parsed
             Assert.Equal("\"plain text\"", JsonIO.Stringify("plain text"));
         }
@@ -109,6 +113,15 @@ namespace CalviRen.Tests
             FileIO.RenameFile(copy, "renamed"); // keeps the extension
             Assert.False(File.Exists(copy));
             Assert.Equal("a", File.ReadAllText(Path.Combine(folder, "target", "renamed.txt")));
+            string relative = Path.Combine(Path.GetFileName(folder), "sub"); // relative to the working directory, with a folder
+            Directory.CreateDirectory(relative);
+            File.WriteAllText(Path.Combine(relative, "c.txt"), "c");
+            try
+            {
+                FileIO.RenameFile(Path.Combine(relative, "c.txt"), "d");
+                Assert.Equal("c", File.ReadAllText(Path.Combine(relative, "d.txt")));
+            }
+            finally { Directory.Delete(Path.GetFileName(folder), true); }
 
             string readOnly = Path.Combine(folder, "target", "a.txt");
             new FileInfo(readOnly).IsReadOnly = true;

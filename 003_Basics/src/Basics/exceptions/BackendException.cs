@@ -10,7 +10,7 @@ namespace TalteNex.Basics.exceptions
         
         public string ErrorMessage { get; set; }
 
-        protected BackendException(int code, string message)
+        protected BackendException(int code, string message) : base(message)
         {
             Code = code;
             ErrorMessage = message;

@@ -23,7 +23,7 @@ public static class BrowserHelper
             UseShellExecute = true
         };
 
-        var process = Process.Start(startInfo);
+        using var process = Process.Start(startInfo);
 
         Thread.Sleep(1000);
 

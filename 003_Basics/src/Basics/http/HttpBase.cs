@@ -90,7 +90,7 @@ namespace TalteNex.Basics.http
             {
                 var multipartContent = new MultipartFormDataContent();
 
-                foreach (var filePath in dto.FilePaths)
+                foreach (var filePath in dto?.FilePaths ?? new string[0])
                 {
                     var fileBytes = System.IO.File.ReadAllBytes(filePath);
                     var fileContent = new ByteArrayContent(fileBytes);
@@ -99,7 +99,7 @@ namespace TalteNex.Basics.http
                     multipartContent.Add(fileContent, "files", fileName);
                 }
 
-                if (dto.Payload != null && !string.IsNullOrEmpty(dto.Payload.DocumentState))
+                if (dto?.Payload != null && !string.IsNullOrEmpty(dto.Payload.DocumentState))
                 {
                     var documentStateContent = new StringContent(dto.Payload.DocumentState, System.Text.Encoding.UTF8, "text/plain");
                     multipartContent.Add(documentStateContent, "documentState");

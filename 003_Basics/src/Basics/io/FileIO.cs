@@ -34,7 +34,7 @@ namespace TalteNex.Basics.io
         
         public static void RenameFile(string oldFileName, string newFileName)
         {
-            var oldPath = Path.Combine(Path.GetDirectoryName(oldFileName), oldFileName);
+            var oldPath = Path.Combine(Path.GetDirectoryName(oldFileName), Path.GetFileName(oldFileName));
             var newPath = Path.Combine(Path.GetDirectoryName(oldFileName), newFileName) + Path.GetExtension(oldFileName);
 
             // We remove WriteProtection

@@ -56,7 +56,7 @@ namespace TalteNex.Basics.io
                 return (T)(object)str;
             }
             
-            if (typeof(T).IsPrimitive || typeof(T).IsValueType)
+            if (typeof(T).IsPrimitive)
             {
                 return (T)Convert.ChangeType(str, typeof(T));
             }

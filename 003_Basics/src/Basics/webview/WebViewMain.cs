@@ -44,12 +44,11 @@ public partial class WebViewMain : Window
 
         SetWindowDimensions(dimensions);
 
-        if(enableDevTools)
-            page.webView.CoreWebView2InitializationCompleted += (sender, e) =>
-            {
-                if (e.IsSuccess)
-                    page.webView.CoreWebView2.Settings.AreDevToolsEnabled = true;
-            };
+        page.webView.CoreWebView2InitializationCompleted += (sender, e) =>
+        {
+            if (e.IsSuccess)
+                page.webView.CoreWebView2.Settings.AreDevToolsEnabled = enableDevTools;
+        };
     }
     public void SetIcon(string path)
     {
@@ -72,14 +71,15 @@ public partial class WebViewMain : Window
         // Get the current screen where the window is located
         var screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
-        // Calculate the center of that screen
-        double screenWidth = screen.WorkingArea.Width;
-        double screenHeight = screen.WorkingArea.Height;
+        // Calculate the center of that screen, its pixels taken in device-independent units
+        var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+        double screenWidth = screen.WorkingArea.Width / dpi.DpiScaleX;
+        double screenHeight = screen.WorkingArea.Height / dpi.DpiScaleY;
         double windowWidth = this.Width;
         double windowHeight = this.Height;
 
-        this.Left = screen.WorkingArea.Left + (screenWidth / 2) - (windowWidth / 2);
-        this.Top = screen.WorkingArea.Top + (screenHeight / 2) - (windowHeight / 2);
+        this.Left = screen.WorkingArea.Left / dpi.DpiScaleX + (screenWidth / 2) - (windowWidth / 2);
+        this.Top = screen.WorkingArea.Top / dpi.DpiScaleY + (screenHeight / 2) - (windowHeight / 2);
     }
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
@@ -105,7 +105,7 @@ public partial class WebViewMain : Window
     private async Task InitializeCoreWebView2Async(WebView2 wv, string userDataFolder = null)
     {
 
-        CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions(additionalBrowserArguments: "--disable-web-security");
+        CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions();
         if (string.IsNullOrEmpty(userDataFolder))
         {
             MessageBox.Show(Path.GetTempPath(), Assembly.GetExecutingAssembly().GetName().Name);

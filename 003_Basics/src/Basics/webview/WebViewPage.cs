@@ -65,7 +65,7 @@ public partial class WebViewPage : Page
         try
         {
             string messageAsString = JsonIO.Stringify(message);
-            await this.Dispatcher.InvokeAsync(() => webView.ExecuteScriptAsync($"dispatchWebViewEvent({messageAsString})"));
+            await await this.Dispatcher.InvokeAsync(() => webView.ExecuteScriptAsync($"dispatchWebViewEvent({messageAsString})"));
             LogHelper.LogInfo(this.GetType().Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Message sent: " + messageAsString, "Package-P.B.");
         }
 

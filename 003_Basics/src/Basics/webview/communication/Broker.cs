@@ -19,7 +19,7 @@ public class Broker
 
         IncomingAndOutgoingMessages incomingAndOutgoingMessages = new IncomingAndOutgoingMessages();
         incomingAndOutgoingMessages.Incoming = message;
-        MessageDictionary.Add(message.Id, incomingAndOutgoingMessages);
+        MessageDictionary[message.Id] = incomingAndOutgoingMessages;
     }
 
     public OutgoingMessage RegisterOutgoingMessage(OutgoingMessage message)
