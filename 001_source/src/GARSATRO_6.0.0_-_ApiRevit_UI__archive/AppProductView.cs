@@ -229,7 +229,7 @@ namespace CalviRen_UI.apps
 
         if (element.Category != null)
         {
-          if (element.Category.Name == "Cable Trays" || element.Category.Name == "Kabeltrassen")
+          if (element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_CableTray)
           {
             if (element is Autodesk.Revit.DB.Electrical.CableTray)
             {
