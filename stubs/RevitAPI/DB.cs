@@ -118,16 +118,17 @@ namespace Autodesk.Revit.DB
 
     public class Category
     {
-        internal static readonly (BuiltInCategory Bic, string En, string De)[] All =
+        // Names in English, German and French; Revit in any other language is given the English names here.
+        internal static readonly (BuiltInCategory Bic, string En, string De, string Fr)[] All =
         {
-            (BuiltInCategory.OST_CableTray, "Cable Trays", "Kabeltrassen"),
-            (BuiltInCategory.OST_CableTrayFitting, "Cable Tray Fittings", "Kabeltrassen-Formteile"),
-            (BuiltInCategory.OST_ProjectInformation, "Project Information", "Projektinformationen"),
-            (BuiltInCategory.OST_Schedules, "Schedules", "Bauteillisten"),
-            (BuiltInCategory.OST_Lines, "Lines", "Linien"),
-            (BuiltInCategory.OST_Levels, "Levels", "Ebenen"),
-            (BuiltInCategory.OST_Views, "Views", "Ansichten"),
-            (BuiltInCategory.OST_GenericModel, "Generic Models", "Allgemeines Modell"),
+            (BuiltInCategory.OST_CableTray, "Cable Trays", "Kabeltrassen", "Chemins de câbles"),
+            (BuiltInCategory.OST_CableTrayFitting, "Cable Tray Fittings", "Kabeltrassen-Formteile", "Raccords de chemin de câbles"),
+            (BuiltInCategory.OST_ProjectInformation, "Project Information", "Projektinformationen", "Informations sur le projet"),
+            (BuiltInCategory.OST_Schedules, "Schedules", "Bauteillisten", "Nomenclatures"),
+            (BuiltInCategory.OST_Lines, "Lines", "Linien", "Lignes"),
+            (BuiltInCategory.OST_Levels, "Levels", "Ebenen", "Niveaux"),
+            (BuiltInCategory.OST_Views, "Views", "Ansichten", "Vues"),
+            (BuiltInCategory.OST_GenericModel, "Generic Models", "Allgemeines Modell", "Modèles génériques"),
         };
 
         readonly Document _doc;
@@ -140,7 +141,7 @@ namespace Autodesk.Revit.DB
             get
             {
                 var c = All.First(a => a.Bic == BuiltInCategory);
-                return _doc.Application.Language == LanguageType.German ? c.De : c.En;
+                return _doc.Application.Language == LanguageType.German ? c.De : _doc.Application.Language == LanguageType.French ? c.Fr : c.En;
             }
         }
         public bool AllowsBoundParameters => true;

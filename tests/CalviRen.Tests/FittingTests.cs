@@ -114,6 +114,12 @@ namespace CalviRen.Tests
             Assert.Equal(type.Id, new CableTrayTypeValidator(doc, product).GetCableTrayType().Id);
             Assert.Equal(types, All<CableTrayType>(doc).Count);
 
+            // the types made again, with one more product: the existing type is taken, the new one is added
+            var wider = new CableTrayProduct { article = "RL 60-400", revitType = "Ladder", width = 400 };
+            CableTrayTypeCreation.CreateNewCableTrayTypes(doc, new CableTrayProductCollection { Products = { product, wider } }, CableTrayShape.Ladder, true);
+            Assert.Equal(types + 1, All<CableTrayType>(doc).Count);
+            Assert.Equal(400 / 304.8, All<CableTrayType>(doc).Single(t => t.Name == "RL 60-400").LookupParameter("Width").AsDouble(), 9);
+
             // no type of the product's shape: the types of the shipped BackUpLadder.rvt are copied in, and deleted after
             Document empty = new Project().Doc;
             var validator = new CableTrayTypeValidator(empty, new CableTrayProduct { article = "RC 60-300", revitType = "Trough" });

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
@@ -26,9 +27,9 @@ namespace CalviRen.Tests
 
         static double Value(Element e, string key) => e is CableTrayType t ? DataDictionary.GetTypeParameter(t, key).AsDouble() : DataDictionary.GetInstanceParameter((CableTray)e, key).AsDouble();
 
-        static Project SetUpProject()
+        static Project SetUpProject(LanguageType language = LanguageType.English_USA)
         {
-            var project = new Project();
+            var project = new Project(language);
             new ExternalEventHandler_SetUpProject().Execute(project.UiApp);
             return project;
         }
@@ -36,8 +37,12 @@ namespace CalviRen.Tests
         [Fact]
         public void SetUpProject_CopiesTheDefaultTypes_AndGivesThemTheSharedParameters()
         {
-            Project project = SetUpProject();
+            Project project = new Project();
             Document doc = project.Doc;
+            string userFile = Path.Combine(Folder(doc), "user.txt");
+            File.WriteAllText(userFile, "");
+            project.App.SharedParametersFilename = userFile;
+            new ExternalEventHandler_SetUpProject().Execute(project.UiApp);
 
             Assert.Equal(new[] { "Basket", "Ladder", "Trough" }, All<CableTrayType>(doc).Select(t => t.Name).OrderBy(n => n));
             Assert.Empty(All<CableTray>(doc));
@@ -51,16 +56,27 @@ namespace CalviRen.Tests
             string lastSync = doc.ProjectInformation.LookupParameter("LastDataSync").AsString();
             Assert.False(string.IsNullOrEmpty(lastSync));
             Assert.False(File.Exists(Path.Combine(Folder(doc), "GALNEREL_SharedParameters.txt")));
+            Assert.Equal(userFile, project.App.SharedParametersFilename);
 
             new ExternalEventHandler_SetUpProject().Execute(project.UiApp);
             Assert.Equal(3, All<CableTrayType>(doc).Count);
             Assert.Equal(lastSync, doc.ProjectInformation.LookupParameter("LastDataSync").AsString());
+
+            // a project not saved yet: no definition file lands in the working directory
+            File.Delete("ProjectInfo.txt");
+            Document unsaved = project.App.NewProjectDocument(UnitSystem.Metric);
+            project.UiApp.ActiveUIDocument = new UIDocument(unsaved);
+            new ExternalEventHandler_SetUpProject().Execute(project.UiApp);
+            Assert.NotNull(unsaved.ProjectInformation.LookupParameter("LastDataSync"));
+            Assert.False(File.Exists("ProjectInfo.txt"));
         }
 
-        [Fact]
-        public void UpdateProducts_WritesTheProductDataInInternalUnits_AndAdjustsAndSelectsDeviatingTrays()
+        [Theory]
+        [InlineData(LanguageType.English_USA)]
+        [InlineData(LanguageType.French)] // category names in another language than English or German
+        public void UpdateProducts_WritesTheProductDataInInternalUnits_AndAdjustsAndSelectsDeviatingTrays(LanguageType language)
         {
-            Project project = SetUpProject();
+            Project project = SetUpProject(language);
             Document doc = project.Doc;
             CableTrayType article;
             CableTray tray, other;

@@ -50,6 +50,7 @@ namespace CalviRen.commands
             string[] fileNameStrings = doc.PathName.Split('\\');
             string fileName = fileNameStrings[fileNameStrings.Length - 1];
             string path = doc.PathName.Remove(doc.PathName.Length - fileName.Length, fileName.Length);
+            if (string.IsNullOrEmpty(path)) path = Path.GetTempPath();
             string filePath = path + @"\KTS_SharedParameters.txt";
 
             string languageType = "English";

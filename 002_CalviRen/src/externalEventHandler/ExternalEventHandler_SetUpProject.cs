@@ -92,6 +92,7 @@ namespace CalviRen.externalEventHandler
 
         private string GetPathOfDefinitionFile(Document doc, string defFileName)
         {
+            if (string.IsNullOrEmpty(doc.PathName)) return Path.Combine(Path.GetTempPath(), defFileName);
             string[] fileNameStrings = doc.PathName.Split('\\');
             string fileName = fileNameStrings[fileNameStrings.Length - 1];
             string path = doc.PathName.Remove(doc.PathName.Length - fileName.Length, fileName.Length);
@@ -107,7 +108,7 @@ namespace CalviRen.externalEventHandler
 
             foreach (Category cat in catNameMap)
             {
-                if (cat.Name == DataDictionary.GetValue("cableTrays", LanguageType.Unknown))
+                if (cat.Id.IntegerValue == (int)BuiltInCategory.OST_CableTray)
                 {
                     cats.Add(cat);
                 }

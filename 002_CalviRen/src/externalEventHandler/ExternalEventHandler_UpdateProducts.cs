@@ -90,7 +90,7 @@ namespace CalviRen.externalEventHandler
                 if (el.Category == null)
                     continue;
 
-                if (!(el.Category.Name == "Cable Trays" || el.Category.Name == "Kabeltrassen"))
+                if (el.Category.Id.IntegerValue != (int)BuiltInCategory.OST_CableTray)
                     continue;
 
                 if (el is Autodesk.Revit.DB.Electrical.CableTray)

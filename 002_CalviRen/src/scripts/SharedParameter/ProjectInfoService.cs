@@ -26,6 +26,7 @@ namespace CalviRen.sharedParameter
             if (ParameterExists(doc, parameterName)) return;
 
             ISharedParameterIO sharedParamIO = new SharedParameterIO(doc.Application);
+            sharedParamIO.SaveActiveSharedParameterFile();
             sharedParamIO.CreateEmptySharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
             sharedParamIO.SetSharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
 
@@ -48,6 +49,9 @@ namespace CalviRen.sharedParameter
 
                 t.Commit();
             }
+
+            // restore the user's shared parameter file
+            if (sharedParamIO.GetOldSharedParameterFile() != null) sharedParamIO.SetSharedParameterFile(sharedParamIO.GetOldSharedParameterFile());
         }
 
         public static string GetDocumentMetadata(Document doc, string parameterName)
@@ -66,6 +70,7 @@ namespace CalviRen.sharedParameter
 
         private static string GetPathOfDefinitionFile(Document doc, string defFileName)
         {
+            if (string.IsNullOrEmpty(doc.PathName)) return System.IO.Path.Combine(System.IO.Path.GetTempPath(), defFileName);
             string[] parts = doc.PathName.Split('\\');
             string lastPart = parts[parts.Length - 1];
 

@@ -22,7 +22,7 @@ namespace CalviRen.utils
 
                 foreach (var product in collection.Products)
                 {
-                    CableTrayType newType = _cableTrayType.Duplicate(product.article) as CableTrayType;
+                    CableTrayType newType = RevitUtils.GetCableTrayType(doc, shape, isWithFittings, product.article) ?? _cableTrayType.Duplicate(product.article) as CableTrayType;
                     SetGARSATROProductDataToCableTrayElement(newType, product);
                 }
 

@@ -326,22 +326,27 @@ namespace CalviRen.utils
             Document sourceDocument = targetDocument.Application.OpenDocumentFile(_doc_model_path, openOptions);
             ICollection<ElementId> CloneElementId = GetElements(sourceDocument, builtInCategory).ToElementIds();
             ICollection<ElementId> elementIds = new List<ElementId> { };
-            using (Transaction transComponents = new Transaction(targetDocument))
+            try
             {
-                transComponents.Start($"copy elements from source document to target document");
+                using (Transaction transComponents = new Transaction(targetDocument))
+                {
+                    transComponents.Start($"copy elements from source document to target document");
 
-                elementIds = ElementTransformUtils.CopyElements(
-                    sourceDocument,
-                    CloneElementId,
-                    targetDocument,
-                    Transform.Identity,
-                    new CopyPasteOptions());
+                    elementIds = ElementTransformUtils.CopyElements(
+                        sourceDocument,
+                        CloneElementId,
+                        targetDocument,
+                        Transform.Identity,
+                        new CopyPasteOptions());
 
-                transComponents.Commit();
+                    transComponents.Commit();
+                }
             }
-
-            // Close source document without saving
-            sourceDocument.Close(false);
+            finally
+            {
+                // Close source document without saving
+                sourceDocument.Close(false);
+            }
             return elementIds;
         }
 

@@ -34,9 +34,9 @@ namespace CalviRen.garsatroProductModel.filters
             if (CountAppliedFilters() == 0) return _filteredCollection;
             else
             {
-                if (ProductCategoryFilter != null) FilterByProperty(_filteredCollection, product => product.productCategory.Equals(ProductCategoryFilter));
+                if (ProductCategoryFilter != null) FilterByProperty(_filteredCollection, product => product.productCategory == ProductCategoryFilter);
 
-                if (ProductTypeFilter != null) FilterByProperty(_filteredCollection, product => product.productType.Equals(ProductTypeFilter));
+                if (ProductTypeFilter != null) FilterByProperty(_filteredCollection, product => product.productType == ProductTypeFilter);
 
                 if (ProductMaterialFilter != null) FilterByProperty(_filteredCollection, product => product.material == ProductMaterialFilter);
 
