@@ -14,6 +14,9 @@ public class Broker
 
     public void RegisterIncomingMessage(IncomingMessage message)
     {
+        if (message.Id == null)
+            return;
+
         if (MessageDictionary.ContainsKey(message.Id))
             Debug.WriteLine($"Duplicated message id {message.Id}");
 
