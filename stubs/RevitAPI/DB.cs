@@ -141,7 +141,7 @@ namespace Autodesk.Revit.DB
             get
             {
                 var c = All.First(a => a.Bic == BuiltInCategory);
-                return _doc.Application.Language == LanguageType.German ? c.De : _doc.Application.Language == LanguageType.French ? c.Fr : c.En;
+                return _doc.Application.Language switch { LanguageType.German => c.De, LanguageType.French => c.Fr, _ => c.En };
             }
         }
         public bool AllowsBoundParameters => true;

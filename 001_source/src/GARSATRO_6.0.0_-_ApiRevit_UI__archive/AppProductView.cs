@@ -229,7 +229,7 @@ namespace CalviRen_UI.apps
 
         if (element.Category != null)
         {
-          if (element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_CableTray)
+          if (element.Category.BuiltInCategory == BuiltInCategory.OST_CableTray)
           {
             if (element is Autodesk.Revit.DB.Electrical.CableTray)
             {

@@ -108,7 +108,7 @@ namespace CalviRen.externalEventHandler
 
             foreach (Category cat in catNameMap)
             {
-                if (cat.Id.IntegerValue == (int)BuiltInCategory.OST_CableTray)
+                if (cat.BuiltInCategory == BuiltInCategory.OST_CableTray)
                 {
                     cats.Add(cat);
                 }

@@ -90,7 +90,7 @@ namespace CalviRen.externalEventHandler
                 if (el.Category == null)
                     continue;
 
-                if (el.Category.Id.IntegerValue != (int)BuiltInCategory.OST_CableTray)
+                if (el.Category.BuiltInCategory != BuiltInCategory.OST_CableTray)
                     continue;
 
                 if (el is Autodesk.Revit.DB.Electrical.CableTray)
