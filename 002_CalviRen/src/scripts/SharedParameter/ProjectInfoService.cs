@@ -27,7 +27,7 @@ namespace CalviRen.sharedParameter
 
             ISharedParameterIO sharedParamIO = new SharedParameterIO(doc.Application);
             sharedParamIO.SaveActiveSharedParameterFile();
-            sharedParamIO.CreateEmptySharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
+            if (!sharedParamIO.CreateEmptySharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"))) throw new Exception("The shared parameter file could not be created: " + GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
             sharedParamIO.SetSharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
 
             using (Transaction t = new Transaction(doc, "Create Project Info Parameter"))

@@ -47,7 +47,7 @@ namespace CalviRen.sharedParameter
 
         private DefinitionFile CreateDefinitionFile(string path)
         {
-            _sharedParameterIO.CreateEmptySharedParameterFile(path);
+            if (!_sharedParameterIO.CreateEmptySharedParameterFile(path)) throw new System.Exception("The shared parameter file could not be created: " + path);
             DefinitionFile definitionFile = _sharedParameterIO.SetSharedParameterFile(path);
             return definitionFile;
         }
