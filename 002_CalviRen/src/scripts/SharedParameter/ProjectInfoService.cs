@@ -27,8 +27,9 @@ namespace CalviRen.sharedParameter
 
             ISharedParameterIO sharedParamIO = new SharedParameterIO(doc.Application);
             sharedParamIO.SaveActiveSharedParameterFile();
-            if (!sharedParamIO.CreateEmptySharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"))) throw new Exception("The shared parameter file could not be created: " + GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
-            sharedParamIO.SetSharedParameterFile(GetPathOfDefinitionFile(doc, "ProjectInfo.txt"));
+            string definitionFilePath = GetPathOfDefinitionFile(doc, "ProjectInfo.txt");
+            if (!sharedParamIO.CreateEmptySharedParameterFile(definitionFilePath)) throw new Exception("The shared parameter file could not be created: " + definitionFilePath);
+            sharedParamIO.SetSharedParameterFile(definitionFilePath);
 
             using (Transaction t = new Transaction(doc, "Create Project Info Parameter"))
             {
