@@ -71,7 +71,7 @@ namespace CalviRen_UI.apps
 
       CreateRibbonMenu(uiControlledApp);
 
-      thisApp = this; ;
+      thisApp = this;
 
       //Register Doc Changed Event
       uiControlledApp.ControlledApplication.DocumentChanged += cableTrayElementsHaveChanged;
@@ -182,7 +182,7 @@ namespace CalviRen_UI.apps
         Image = ExternalApplicationUtils.GetEmbeddedImage("CalviRen_UI.resources.TalteNex_x32.png"),
         LargeImage = ExternalApplicationUtils.GetEmbeddedImage("CalviRen_UI.resources.TalteNex_x32.png")
       };
-      RibbonItem ribbonItemGARSATROAdmin = ribbonPanel.AddItem(pbdGARSATROAdmin);
+      ribbonPanel.AddItem(pbdGARSATROAdmin);
     }
 
     private void cableTrayElementsHaveChanged(object sender, DocumentChangedEventArgs args)
@@ -219,9 +219,9 @@ namespace CalviRen_UI.apps
       }
     }
 
-    private ICollection<Autodesk.Revit.DB.Electrical.CableTray> PassCableTrayElementsToEventHandler(ICollection<ElementId> added, DocumentChangedEventArgs args)
+    private ICollection<CableTray> PassCableTrayElementsToEventHandler(ICollection<ElementId> added, DocumentChangedEventArgs args)
     {
-      ICollection<Autodesk.Revit.DB.Electrical.CableTray> cableTrays = new List<Autodesk.Revit.DB.Electrical.CableTray>();
+      ICollection<CableTray> cableTrays = new List<CableTray>();
 
       foreach (ElementId elementId in added)
       {
@@ -231,9 +231,9 @@ namespace CalviRen_UI.apps
         {
           if (element.Category.BuiltInCategory == BuiltInCategory.OST_CableTray)
           {
-            if (element is Autodesk.Revit.DB.Electrical.CableTray)
+            if (element is CableTray)
             {
-              cableTrays.Add(element as Autodesk.Revit.DB.Electrical.CableTray);
+              cableTrays.Add(element as CableTray);
             }
           }
         }

@@ -19,10 +19,10 @@ namespace CalviRen_UI.externalEvents
             ExternalEventWrappers = new List<ExternalEventWrapper>();
             // Wrapper that include ExternalEventHandler_ImportFamiliesFromRFA
             try {
-                var extEvent1 = new ExternalEventHandler_ImportFamiliesFromRFA();
-                var externalEvent1 = ExternalEvent.Create(extEvent1);
-                var extEventWrap1 = new ExternalEventWrapper(extEvent1.GetName(), externalEvent1, extEvent1);
-                ExternalEventWrappers.Add(extEventWrap1);
+                var importFamiliesHandler = new ExternalEventHandler_ImportFamiliesFromRFA();
+                var importFamiliesEvent = ExternalEvent.Create(importFamiliesHandler);
+                var importFamiliesWrapper = new ExternalEventWrapper(importFamiliesHandler.GetName(), importFamiliesEvent, importFamiliesHandler);
+                ExternalEventWrappers.Add(importFamiliesWrapper);
             }
             catch (Exception exc) {
                 LogHelper.LogError("GALNERELManagementUI", "CreateGuiExternalEventHandlerWrapper - Fittings", exc.Message);
@@ -30,40 +30,40 @@ namespace CalviRen_UI.externalEvents
 
             // Wrapper that include ExternalEventHandler_CreateSchedule
             try {
-                var extEvent2 = new ExternalEventHandler_CreateSchedule();
-                var externalEvent2 = ExternalEvent.Create(extEvent2);
-                var extEventWrap2 = new ExternalEventWrapper(extEvent2.GetName(), externalEvent2, extEvent2);
-                ExternalEventWrappers.Add(extEventWrap2);
+                var createScheduleHandler = new ExternalEventHandler_CreateSchedule();
+                var createScheduleEvent = ExternalEvent.Create(createScheduleHandler);
+                var createScheduleWrapper = new ExternalEventWrapper(createScheduleHandler.GetName(), createScheduleEvent, createScheduleHandler);
+                ExternalEventWrappers.Add(createScheduleWrapper);
             }
             catch (Exception exc) {
                 LogHelper.LogError("GALNERELManagementUI", "CreateGuiExternalEventHandlerWrapper - Schedule", exc.Message);
             }
             // Wrapper that include ExternalEventHandler_UpdateProducts
             try {
-                var extEvent5 = new ExternalEventHandler_UpdateProducts();
-                var externalEvent5 = ExternalEvent.Create(extEvent5);
-                var extEventWrap5 = new ExternalEventWrapper(extEvent5.GetName(), externalEvent5, extEvent5);
-                ExternalEventWrappers.Add(extEventWrap5);
+                var updateProductsHandler = new ExternalEventHandler_UpdateProducts();
+                var updateProductsEvent = ExternalEvent.Create(updateProductsHandler);
+                var updateProductsWrapper = new ExternalEventWrapper(updateProductsHandler.GetName(), updateProductsEvent, updateProductsHandler);
+                ExternalEventWrappers.Add(updateProductsWrapper);
             }
             catch (Exception exc) {
                 LogHelper.LogError("GALNERELManagementUI", "CreateGuiExternalEventHandlerWrapper - Update products", exc.Message);
             }
             // Wrapper that include ExternalEventHandler_ShowTimestamps
             try {
-                var extEvent6 = new ExternalEventHandler_ShowTimestamps();
-                var externalEvent6 = ExternalEvent.Create(extEvent6);
-                var extEventWrap6 = new ExternalEventWrapper(extEvent6.GetName(), externalEvent6, extEvent6);
-                ExternalEventWrappers.Add(extEventWrap6);
+                var showTimestampsHandler = new ExternalEventHandler_ShowTimestamps();
+                var showTimestampsEvent = ExternalEvent.Create(showTimestampsHandler);
+                var showTimestampsWrapper = new ExternalEventWrapper(showTimestampsHandler.GetName(), showTimestampsEvent, showTimestampsHandler);
+                ExternalEventWrappers.Add(showTimestampsWrapper);
             }
             catch (Exception exc) {
                 LogHelper.LogError("GALNERELManagementUI", "CreateGuiExternalEventHandlerWrapper - Show timestamps", exc.Message);
             }
             // Wrapper that include ExternalEventHandler_CreateCableTray
             try {
-                var extEvent7 = new ExternalEventHandler_CreateCableTray();
-                var externalEvent7 = ExternalEvent.Create(extEvent7);
-                var extEventWrap7 = new ExternalEventWrapper(extEvent7.GetName(), externalEvent7, extEvent7);
-                ExternalEventWrappers.Add(extEventWrap7);
+                var createCableTrayHandler = new ExternalEventHandler_CreateCableTray();
+                var createCableTrayEvent = ExternalEvent.Create(createCableTrayHandler);
+                var createCableTrayWrapper = new ExternalEventWrapper(createCableTrayHandler.GetName(), createCableTrayEvent, createCableTrayHandler);
+                ExternalEventWrappers.Add(createCableTrayWrapper);
             }
             catch (Exception exc) {
                 LogHelper.LogError("GALNERELManagementUI", "CreateGuiExternalEventHandlerWrapper - Behaviour", exc.Message);

@@ -53,7 +53,6 @@ namespace CalviRen_UI.utils {
             ICableTrayProductModel productModel = new CableTrayProductModel();
             try {
                 // GARSATRO Product Data
-                CableTrayProductCollectionCreator collectionCreator = new CableTrayProductCollectionCreator();
                 productModel.Collection = await GalnerelService.FetchGARSATROProductData();
             }
             catch (Exception) {
