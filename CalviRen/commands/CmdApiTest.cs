@@ -17,7 +17,6 @@ namespace CalviRen.commands
         {
             UIApplication uiapp = commandData.Application;
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
             Settings settings = GalnerelService.GetSettingsFromLocalFile();
@@ -33,7 +32,7 @@ namespace CalviRen.commands
             {
                 await TalteNex.Basics.auth.Auth.AquireAccessToken();
 
-                string pathToData = $@"{System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "data")}";
+                string pathToData = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "data");
 
                 string mainFileDirectory = "RevitFamilies/2023/GARSATRO";
                 string downloadFolder = "GARSATRO";

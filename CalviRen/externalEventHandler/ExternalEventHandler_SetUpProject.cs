@@ -83,11 +83,11 @@ namespace CalviRen.externalEventHandler
 
         private bool ImportIsRequired(Document doc)
         {
-            CableTrayType ct = RevitUtils.GetCableTrayType(doc, CableTrayShape.Ladder, isWithFittings: true);
+            CableTrayType ladderType = RevitUtils.GetCableTrayType(doc, CableTrayShape.Ladder, isWithFittings: true);
 
-            Parameter kst_article = DataDictionary.GetTypeParameter(ct, "productCode");
+            Parameter articleParameter = DataDictionary.GetTypeParameter(ladderType, "productCode");
 
-            return (kst_article != null);
+            return (articleParameter != null);
         }
 
         private string GetPathOfDefinitionFile(Document doc, string defFileName)
@@ -124,20 +124,20 @@ namespace CalviRen.externalEventHandler
             if (defaultType != null && ladderType != null)
                 return;
 
-            string backup_family_source = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), PathReferences.BACKUP_LADDER);
-            if (!File.Exists(backup_family_source))
+            string backupFamilySource = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), PathReferences.BACKUP_LADDER);
+            if (!File.Exists(backupFamilySource))
                 return;
 
             try
             {
-                ICollection<ElementId> elementIdList = RevitUtils.CopyElementsFromSourceFile(doc, backup_family_source, BuiltInCategory.OST_CableTray);
+                ICollection<ElementId> elementIdList = RevitUtils.CopyElementsFromSourceFile(doc, backupFamilySource, BuiltInCategory.OST_CableTray);
                 if (elementIdList.Count == 0)
                     return;
                 RevitUtils.DeleteElements(doc, elementIdList);
             }
             catch (Exception)
             {
-                throw new Exception("Could not load cable tray type template from source file.\n\nDoes following file exist?:\n\n" + backup_family_source);
+                throw new Exception("Could not load cable tray type template from source file.\n\nDoes following file exist?:\n\n" + backupFamilySource);
             }
         }
     }

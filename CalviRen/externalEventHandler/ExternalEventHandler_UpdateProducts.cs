@@ -2,7 +2,6 @@ using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using CalviRen.auth;
-using CalviRen.http;
 using CalviRen.garsatroProductModel;
 using CalviRen.sharedParameter;
 using CalviRen.utils;
@@ -22,7 +21,6 @@ namespace CalviRen.externalEventHandler
         {
             UpdateProductData(uiDoc, doc);
 
-            Settings settings = GalnerelService.GetSettingsFromLocalFile();
             ProjectInfoService.SetDocumentMetadata(doc, "LastDataSync", DateTime.UtcNow.ToString(), ParameterIO.ParameterValueType.STRING);
         }
 
@@ -76,7 +74,7 @@ namespace CalviRen.externalEventHandler
 
         private static ICollection<Autodesk.Revit.DB.Electrical.CableTray> GetAllCableTrays(Document doc)
         {
-            ICollection<Autodesk.Revit.DB.Electrical.CableTray> elementCollection = new List<global::Autodesk.Revit.DB.Electrical.CableTray>();
+            ICollection<Autodesk.Revit.DB.Electrical.CableTray> elementCollection = new List<Autodesk.Revit.DB.Electrical.CableTray>();
 
             if (doc == null)
                 return elementCollection;
@@ -94,7 +92,7 @@ namespace CalviRen.externalEventHandler
                     continue;
 
                 if (el is Autodesk.Revit.DB.Electrical.CableTray)
-                    elementCollection.Add(el as global::Autodesk.Revit.DB.Electrical.CableTray);
+                    elementCollection.Add(el as Autodesk.Revit.DB.Electrical.CableTray);
             }
 
             return elementCollection;

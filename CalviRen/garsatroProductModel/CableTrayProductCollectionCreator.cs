@@ -17,16 +17,16 @@ namespace CalviRen.garsatroProductModel
             return newColl;
         }
 
-        public CableTrayProductCollection LoadCableTrayProductCollectionFromJsonFile(string json)
+        public CableTrayProductCollection LoadCableTrayProductCollectionFromJsonFile(string jsonFile)
         {
-            string jsonContent = File.ReadAllText(json);
+            string jsonContent = File.ReadAllText(jsonFile);
             CableTrayProductCollection dataCollection = JsonConvert.DeserializeObject<CableTrayProductCollection>(jsonContent);
             return dataCollection;
         }
 
-        public CableTrayProductCollection LoadCableTrayProductCollectionFromProductAPI(string curl, GraphQLQuery query)
+        public CableTrayProductCollection LoadCableTrayProductCollectionFromProductAPI(string url, GraphQLQuery query)
         {
-            string response = GraphQLConnector.SendGraphQLRequest(curl, query);
+            string response = GraphQLConnector.SendGraphQLRequest(url, query);
             string json = GraphQLConnector.parse(response);
             CableTrayProductCollection dataCollection = JsonConvert.DeserializeObject<CableTrayProductCollection>(json);
             return dataCollection;

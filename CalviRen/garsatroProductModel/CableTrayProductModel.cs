@@ -24,16 +24,16 @@ namespace CalviRen.garsatroProductModel
             ProductFilter = new CableTrayProductCollectionFilter(_collection);
         }
 
-        public CableTrayProductCollection LoadCableTrayProductCollectionFromJsonFile(string json)
+        public CableTrayProductCollection LoadCableTrayProductCollectionFromJsonFile(string jsonFile)
         {
             CableTrayProductCollectionCreator creator = new CableTrayProductCollectionCreator();
-            return creator.LoadCableTrayProductCollectionFromJsonFile(json);
+            return creator.LoadCableTrayProductCollectionFromJsonFile(jsonFile);
         }
 
-        public CableTrayProductCollection LoadCableTrayProductCollectionFromProductAPI(string curl, GraphQLQuery query)
+        public CableTrayProductCollection LoadCableTrayProductCollectionFromProductAPI(string url, GraphQLQuery query)
         {
             CableTrayProductCollectionCreator creator = new CableTrayProductCollectionCreator();
-            return creator.LoadCableTrayProductCollectionFromProductAPI(curl, query);
+            return creator.LoadCableTrayProductCollectionFromProductAPI(url, query);
         }
     }
 }

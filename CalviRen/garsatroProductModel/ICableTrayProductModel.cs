@@ -6,6 +6,6 @@ namespace CalviRen.garsatroProductModel
     {
         CableTrayProductCollection Collection { get; set; }
         ICableTrayProductFilter ProductFilter { get; set; }
-        CableTrayProductCollection LoadCableTrayProductCollectionFromJsonFile(string json);
+        CableTrayProductCollection LoadCableTrayProductCollectionFromJsonFile(string jsonFile);
     }
 }

@@ -13,8 +13,8 @@ namespace CalviRen.sharedParameter
             {
                 t.Start();
 
-                ProjectInfo mdInfo = doc.ProjectInformation;
-                Parameter param = mdInfo.LookupParameter(parameterName);
+                ProjectInfo projectInfo = doc.ProjectInformation;
+                Parameter param = projectInfo.LookupParameter(parameterName);
                 if (param != null && !param.IsReadOnly) ParameterIO.SetValue(param, value, parameterType);
 
                 t.Commit();
@@ -57,15 +57,15 @@ namespace CalviRen.sharedParameter
 
         public static string GetDocumentMetadata(Document doc, string parameterName)
         {
-            ProjectInfo mdInfo = doc.ProjectInformation;
-            Parameter param = mdInfo.LookupParameter(parameterName);
+            ProjectInfo projectInfo = doc.ProjectInformation;
+            Parameter param = projectInfo.LookupParameter(parameterName);
             return RevitUtils.GetParameterValue(param);
         }
 
         private static bool ParameterExists(Document doc, string parameterName)
         {
-            ProjectInfo mdInfo = doc.ProjectInformation;
-            Parameter param = mdInfo.LookupParameter(parameterName);
+            ProjectInfo projectInfo = doc.ProjectInformation;
+            Parameter param = projectInfo.LookupParameter(parameterName);
             return param != null;
         }
 

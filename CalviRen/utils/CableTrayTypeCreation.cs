@@ -13,16 +13,16 @@ namespace CalviRen.utils
         public static void CreateNewCableTrayTypes(Document doc, CableTrayProductCollection collection, CableTrayShape shape, bool isWithFittings)
         {
             // copy an existing type of a cable tray with the desired characteristics and change all the information
-            CableTrayType _cableTrayType = RevitUtils.GetCableTrayType(doc, shape, isWithFittings);
-            if (_cableTrayType == null) throw new Exception("Missing requirements: The project must contain the one type of the following families: Channel Cable Tray, Ladder Cable Tray");
+            CableTrayType sourceType = RevitUtils.GetCableTrayType(doc, shape, isWithFittings);
+            if (sourceType == null) throw new Exception("Missing requirements: The project must contain the one type of the following families: Channel Cable Tray, Ladder Cable Tray");
 
             using (Transaction transComponents = new Transaction(doc))
             {
-                transComponents.Start($"adding cable tray types to the active document");
+                transComponents.Start("adding cable tray types to the active document");
 
                 foreach (var product in collection.Products)
                 {
-                    CableTrayType newType = RevitUtils.GetCableTrayType(doc, shape, isWithFittings, product.article) ?? _cableTrayType.Duplicate(product.article) as CableTrayType;
+                    CableTrayType newType = RevitUtils.GetCableTrayType(doc, shape, isWithFittings, product.article) ?? sourceType.Duplicate(product.article) as CableTrayType;
                     SetGARSATROProductDataToCableTrayElement(newType, product);
                 }
 

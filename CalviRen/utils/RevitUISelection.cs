@@ -35,8 +35,7 @@ namespace CalviRen.utils
         public static ICollection<Element> SelectElements(UIDocument uidoc, ISelectionFilter selectionFilter = null, string prompt = null)
         {
             // multi select elements from a view with a rectangle
-            ICollection<Element> s = uidoc.Selection.PickElementsByRectangle(selectionFilter, prompt);
-            return s as ICollection<Element>;
+            return uidoc.Selection.PickElementsByRectangle(selectionFilter, prompt);
         }
 
         /// <summary>

@@ -50,10 +50,10 @@ namespace CalviRen.utils
         /// </summary>
         public static bool AdjustInvalidInstanceParameterValues(Document doc, CableTray cableTray, CableTrayType type)
         {
-            bool wasChanged_width = ChangeElementParameterValues(cableTray, type, "width");
-            bool wasChanged_height = ChangeElementParameterValues(cableTray, type, "height");
+            bool widthWasChanged = ChangeElementParameterValues(cableTray, type, "width");
+            bool heightWasChanged = ChangeElementParameterValues(cableTray, type, "height");
 
-            if (wasChanged_width || wasChanged_height) return true;
+            if (widthWasChanged || heightWasChanged) return true;
 
             return false;
         }
@@ -192,9 +192,9 @@ namespace CalviRen.utils
         public static List<CableTray> GetCableTrays(Document doc)
         {
             List<CableTray> cableTrays = new List<CableTray>();
-            List<Element> _CTList = new List<Element>(RevitUtils.GetElements(doc, BuiltInCategory.OST_CableTray));
+            List<Element> elements = new List<Element>(RevitUtils.GetElements(doc, BuiltInCategory.OST_CableTray));
 
-            foreach (CableTray cableTray in _CTList)
+            foreach (CableTray cableTray in elements)
             {
                 cableTrays.Add(cableTray);
             }
@@ -321,20 +321,20 @@ namespace CalviRen.utils
         public static ICollection<ElementId> CopyElementsFromSourceFile(Document targetDocument, string sourceDocumentPath, BuiltInCategory builtInCategory)
         {
             OpenOptions openOptions = new OpenOptions();
-            ModelPath _doc_model_path = ModelPathUtils.ConvertUserVisiblePathToModelPath(sourceDocumentPath);
+            ModelPath sourceModelPath = ModelPathUtils.ConvertUserVisiblePathToModelPath(sourceDocumentPath);
 
-            Document sourceDocument = targetDocument.Application.OpenDocumentFile(_doc_model_path, openOptions);
-            ICollection<ElementId> CloneElementId = GetElements(sourceDocument, builtInCategory).ToElementIds();
+            Document sourceDocument = targetDocument.Application.OpenDocumentFile(sourceModelPath, openOptions);
+            ICollection<ElementId> elementIdsToCopy = GetElements(sourceDocument, builtInCategory).ToElementIds();
             ICollection<ElementId> elementIds = new List<ElementId> { };
             try
             {
                 using (Transaction transComponents = new Transaction(targetDocument))
                 {
-                    transComponents.Start($"copy elements from source document to target document");
+                    transComponents.Start("copy elements from source document to target document");
 
                     elementIds = ElementTransformUtils.CopyElements(
                         sourceDocument,
-                        CloneElementId,
+                        elementIdsToCopy,
                         targetDocument,
                         Transform.Identity,
                         new CopyPasteOptions());

@@ -23,26 +23,25 @@ namespace CalviRen.modeling.cableTrays
             while (queue.Count > 0)
             {
                 cableTraysHealthy.RemoveAll(cableTray => !cableTray.IsValidObject);
-                CableTray c1 = queue.Dequeue();
+                CableTray currentCableTray = queue.Dequeue();
 
-                if (!c1.IsValidObject)
+                if (!currentCableTray.IsValidObject)
                     continue;
 
-                Dictionary<XYZ, CableTray> points = FittingUtils.GetPerpendicularCableTray(_doc, c1);
+                Dictionary<XYZ, CableTray> points = FittingUtils.GetPerpendicularCableTray(_doc, currentCableTray);
 
-                foreach (KeyValuePair<XYZ, CableTray> tmp in points)
+                foreach (KeyValuePair<XYZ, CableTray> intersection in points)
                 {
-                    cableTraysHealthy.Remove(tmp.Value);
+                    cableTraysHealthy.Remove(intersection.Value);
 
                     // cut fitting
-                    List<CableTray> cutC1 = RevitUtils.SplitCableTray(_doc, tmp.Value, tmp.Key);
-                    cutC1.ForEach(piece => queue.Enqueue(piece));
-                    cutC1.ForEach(piece => cableTraysHealthy.Add(piece));
+                    List<CableTray> cutCableTrays = RevitUtils.SplitCableTray(_doc, intersection.Value, intersection.Key);
+                    cutCableTrays.ForEach(piece => queue.Enqueue(piece));
+                    cutCableTrays.ForEach(piece => cableTraysHealthy.Add(piece));
                 }
             }
 
-            List<CableTray> result = new List<CableTray>(cableTraysHealthy);
-            return result;
+            return new List<CableTray>(cableTraysHealthy);
         }
 
         public List<CableTray> SplitCrossingCableTrays(List<CableTray> cableTrays)
@@ -53,28 +52,28 @@ namespace CalviRen.modeling.cableTrays
             while (queue.Count > 0)
             {
                 cableTraysHealthy.RemoveAll(cableTray => !cableTray.IsValidObject);
-                CableTray c1 = queue.Dequeue();
+                CableTray currentCableTray = queue.Dequeue();
 
-                if(!c1.IsValidObject)
+                if(!currentCableTray.IsValidObject)
                     continue;
 
                 // For each iteration the cabale tray can only have one crossing point.
                 // returning the first element in collection
-                Dictionary<XYZ, CableTray> points = FittingUtils.GetIntersectingPerpendicularCableTrays(_doc, c1);
+                Dictionary<XYZ, CableTray> points = FittingUtils.GetIntersectingPerpendicularCableTrays(_doc, currentCableTray);
 
-                foreach (KeyValuePair<XYZ, CableTray> tmp in points)
+                foreach (KeyValuePair<XYZ, CableTray> intersection in points)
                 {
-                    cableTraysHealthy.Remove(c1);
+                    cableTraysHealthy.Remove(currentCableTray);
 
                     // cut fitting
-                    List<CableTray> cutC1 = RevitUtils.SplitCableTray(_doc, c1, tmp.Key);
-                    cutC1.ForEach(piece => queue.Enqueue(piece));
-                    cutC1.ForEach(piece => cableTraysHealthy.Add(piece));
+                    List<CableTray> cutCableTrays = RevitUtils.SplitCableTray(_doc, currentCableTray, intersection.Key);
+                    cutCableTrays.ForEach(piece => queue.Enqueue(piece));
+                    cutCableTrays.ForEach(piece => cableTraysHealthy.Add(piece));
 
-                    cableTraysHealthy.Remove(tmp.Value);
+                    cableTraysHealthy.Remove(intersection.Value);
 
                     // cut fitting
-                    List<CableTray> cutPerpendicularCableTray = RevitUtils.SplitCableTray(_doc, tmp.Value, tmp.Key);
+                    List<CableTray> cutPerpendicularCableTray = RevitUtils.SplitCableTray(_doc, intersection.Value, intersection.Key);
                     cutPerpendicularCableTray.ForEach(piece => queue.Enqueue(piece));
                     cutPerpendicularCableTray.ForEach(piece => cableTraysHealthy.Add(piece));
 
@@ -82,8 +81,7 @@ namespace CalviRen.modeling.cableTrays
                 }
             }
 
-            List<CableTray> result = new List<CableTray>(cableTraysHealthy);
-            return result;
+            return new List<CableTray>(cableTraysHealthy);
         }
     }
 }

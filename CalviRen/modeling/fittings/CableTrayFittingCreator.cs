@@ -26,13 +26,13 @@ namespace CalviRen.modeling.fittings
 
         public List<FamilyInstance> CreateFittings()
         {
-            List<FamilyInstance> f = new List<FamilyInstance>();
+            List<FamilyInstance> fittings = new List<FamilyInstance>();
             try
             {
-                f.AddRange(CreateCrossings());
-                f.AddRange(CreateTees());
-                f.AddRange(Create1To1Fittings());
-                return f;
+                fittings.AddRange(CreateCrossings());
+                fittings.AddRange(CreateTees());
+                fittings.AddRange(Create1To1Fittings());
+                return fittings;
             }
             catch (System.Exception ex)
             {
@@ -44,16 +44,16 @@ namespace CalviRen.modeling.fittings
 
         private List<FamilyInstance> CreateCrossings()
         {
-            CableTraySplitter cts = new CableTraySplitter(_doc);
-            _cableTraysToBeConnected = cts.SplitCrossingCableTrays(_cableTraysToBeConnected);
+            CableTraySplitter splitter = new CableTraySplitter(_doc);
+            _cableTraysToBeConnected = splitter.SplitCrossingCableTrays(_cableTraysToBeConnected);
             IFittingCreation crossFittingCreator = new CrossFittingCreator(_doc);
             return crossFittingCreator.CreateFittings(_cableTraysToBeConnected);
         }
 
         private List<FamilyInstance> CreateTees()
         {
-            CableTraySplitter cts = new CableTraySplitter(_doc);
-            _cableTraysToBeConnected = cts.SplitPerpendicularCableTrays(_cableTraysToBeConnected);
+            CableTraySplitter splitter = new CableTraySplitter(_doc);
+            _cableTraysToBeConnected = splitter.SplitPerpendicularCableTrays(_cableTraysToBeConnected);
             IFittingCreation teeFittingCreator = new TeeFittingCreator(_doc);
             return teeFittingCreator.CreateFittings(_cableTraysToBeConnected);
         }

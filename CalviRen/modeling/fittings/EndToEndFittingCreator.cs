@@ -18,20 +18,20 @@ namespace CalviRen.modeling.fittings
         }
         public List<FamilyInstance> CreateFittings(List<CableTray> cableTrays)
         {
-            List<FamilyInstance> FittingInstances = new List<FamilyInstance>();
+            List<FamilyInstance> fittingInstances = new List<FamilyInstance>();
             foreach (CableTray cableTray in cableTrays)
             {
-                Dictionary<XYZ, List<CableTray>> EndToEndCableTrays = FittingUtils.GetEndToEndCableTrays(_doc, cableTray);
-                foreach (var item in EndToEndCableTrays)
+                Dictionary<XYZ, List<CableTray>> endToEndCableTrays = FittingUtils.GetEndToEndCableTrays(_doc, cableTray);
+                foreach (var item in endToEndCableTrays)
                 {
                     if (item.Value.Count != 1) continue;
 
                     FamilyInstance unionFitting = CreateEndToEndFitting(cableTray, item.Value[0], item.Key);
                     if (unionFitting != null)
-                        FittingInstances.Add(unionFitting);
+                        fittingInstances.Add(unionFitting);
                 }
             }
-            return FittingInstances;
+            return fittingInstances;
         }
 
         private FamilyInstance CreateEndToEndFitting(CableTray current, CableTray touchingCableTray, XYZ commonPoint)

@@ -40,7 +40,7 @@ namespace CalviRen.modeling.fittings
 
         public static Dictionary<XYZ, CableTray> GetIntersectingPerpendicularCableTrays(Document doc, CableTray cableTray)
         {
-            Dictionary<XYZ, CableTray> IntersectinCableTrays = new Dictionary<XYZ, CableTray>();
+            Dictionary<XYZ, CableTray> intersectingCableTrays = new Dictionary<XYZ, CableTray>();
             List<CableTray> cableTrays = RevitUtils.GetCableTrays(doc, cableTray);
             Curve curve2Fit = RevitUtils.GetCableTrayCurve(cableTray);
 
@@ -54,11 +54,11 @@ namespace CalviRen.modeling.fittings
                     if (intersectionPoint.XYZonCurve(curve2Fit) == Predicates3D.PointOnLineSegment.ON_LINE
                         && intersectionPoint.XYZonCurve(otherCurve) == Predicates3D.PointOnLineSegment.ON_LINE)
                     {
-                        IntersectinCableTrays.Add(intersectionPoint, ct);
+                        intersectingCableTrays.Add(intersectionPoint, ct);
                     }
                 }
             }
-            return IntersectinCableTrays;
+            return intersectingCableTrays;
         }
 
         public static Dictionary<XYZ, CableTray> GetPerpendicularCableTray(Document doc, CableTray cableTray)

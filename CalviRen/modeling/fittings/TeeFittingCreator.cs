@@ -26,8 +26,8 @@ namespace CalviRen.modeling.fittings
                 if (!cableTray.IsValidObject) continue;
 
 
-                List<FamilyInstance> cableTraySet = CreateTeesOf(cableTray);
-                cableTraySet.ForEach(delegate (FamilyInstance tee)
+                List<FamilyInstance> tees = CreateTeesOf(cableTray);
+                tees.ForEach(delegate (FamilyInstance tee)
                 {
                     if (tee != null) teeFittings.Add(tee);
                 });
@@ -37,7 +37,7 @@ namespace CalviRen.modeling.fittings
 
         private List<FamilyInstance> CreateTeesOf(CableTray cableTray)
         {
-            List<FamilyInstance> crossFittings = new List<FamilyInstance>();
+            List<FamilyInstance> tees = new List<FamilyInstance>();
             Dictionary<XYZ, List<CableTray>> endToEndCableTrays = FittingUtils.GetEndToEndCableTrays(_doc, cableTray);
             foreach (var item in endToEndCableTrays)
             {
@@ -51,9 +51,9 @@ namespace CalviRen.modeling.fittings
                 if (collectedCableTraysSorted == null) continue;
 
                 List<Connector> connectors = FittingUtils.GetConnectors(collectedCableTraysSorted, item.Key);
-                crossFittings.Add(TryCreateTeeFitting(_doc, connectors));
+                tees.Add(TryCreateTeeFitting(_doc, connectors));
             }
-            return crossFittings;
+            return tees;
         }
 
         private FamilyInstance TryCreateTeeFitting(Document doc, List<Connector> connectors)

@@ -55,16 +55,16 @@ namespace CalviRen.modeling.cableTrays
                 {
                     tx.Start("create cable tray element by selecting a model line");
                     List<CableTray> createdCableTrays = new List<CableTray>();
-                    foreach (ModelLine item in lines)
+                    foreach (ModelLine modelLine in lines)
                     {
-                        CableTray cableTray = DrawCableTray(item);
+                        CableTray cableTray = DrawCableTray(modelLine);
                         if (cableTray == null) continue;
 
                         RevitUtils.AdjustInvalidInstanceParameterValues(_doc, cableTray, _type);
                         createdCableTrays.Add(cableTray);
 
-                        CableTrayFittingRelations cfr = new CableTrayFittingRelations(_doc);
-                        cfr.SetStaticFittingReferences(_type);
+                        CableTrayFittingRelations cableTrayFittingRelations = new CableTrayFittingRelations(_doc);
+                        cableTrayFittingRelations.SetStaticFittingReferences(_type);
                     }
 
                     _fittingCreator.CableTraysToBeConnected.AddRange(createdCableTrays);
