@@ -71,7 +71,7 @@ namespace VaultExtension.auth
                 JsonIO.WriteJsonFile(LoginChallengeToken, PathToLocalAccessToken);
                 Auth.AccessToken = LoginChallengeToken;
             }
-            catch (Exception e) {}
+            catch (Exception) {}
         }
         #endregion
 

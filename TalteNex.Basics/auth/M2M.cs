@@ -16,8 +16,7 @@ namespace TalteNex.Basics.auth
 
     public static async Task<AccessTokenDto> GetBearerToken(AuthConfig config) {
       using (var client = new HttpClient()) {
-        string fileGeneratorHost = config.ApiHost;
-        Uri uri = new Uri(fileGeneratorHost + "/identity/oauth/token");
+        Uri uri = new Uri(config.ApiHost + "/identity/oauth/token");
 
         var credentials = new {
           grant_type = "client_credentials",

@@ -11,11 +11,11 @@ namespace TalteNex.Basics.http
 {
     public abstract class HttpBase
     {
-        public static async Task<HttpResponse<R>> Post<T, R>(string route, T dto = default, bool isEndpoindPointProtected = true, bool loginChallengeRequired = false)
+        public static async Task<HttpResponse<R>> Post<T, R>(string route, T dto = default, bool isEndpointProtected = true, bool loginChallengeRequired = false)
         {
             using var client = new HttpClient();
             var uri = HttpUtils.GetTargetUri(route);
-            if (isEndpoindPointProtected)
+            if (isEndpointProtected)
             {
                 await Auth.AddAuthorizationHeader(client, loginChallengeRequired);
             }
@@ -148,11 +148,11 @@ namespace TalteNex.Basics.http
             }
         }
         
-        public static async Task<HttpResponse<R>> Put<T, R>(string route, T dto = default, bool isEndpoindPointProtected = true, bool loginChallengeRequired = false)
+        public static async Task<HttpResponse<R>> Put<T, R>(string route, T dto = default, bool isEndpointProtected = true, bool loginChallengeRequired = false)
         {
             using var client = new HttpClient();
             var uri = HttpUtils.GetTargetUri(route);
-            if (isEndpoindPointProtected)
+            if (isEndpointProtected)
             {
                 await Auth.AddAuthorizationHeader(client, loginChallengeRequired);
             }
@@ -214,11 +214,11 @@ namespace TalteNex.Basics.http
             }
         }
         
-        public static async Task<HttpResponse<R>> Get<R>(string route, string query = null, bool isEndpoindPointProtected = true, bool loginChallengeRequired = false)
+        public static async Task<HttpResponse<R>> Get<R>(string route, string query = null, bool isEndpointProtected = true, bool loginChallengeRequired = false)
         {
             using var client = new HttpClient();
             var uri = HttpUtils.GetTargetUri(route);
-            if (isEndpoindPointProtected)
+            if (isEndpointProtected)
             {
                 await Auth.AddAuthorizationHeader(client, loginChallengeRequired);
             }
@@ -269,11 +269,11 @@ namespace TalteNex.Basics.http
             }
         }
 
-        public static async Task<HttpResponse<R>> Delete<R>(string route, string query = null, bool isEndpoindPointProtected = true, bool loginChallengeRequired = false)
+        public static async Task<HttpResponse<R>> Delete<R>(string route, string query = null, bool isEndpointProtected = true, bool loginChallengeRequired = false)
         {
             using var client = new HttpClient();
             var uri = HttpUtils.GetTargetUri(route);
-            if (isEndpoindPointProtected)
+            if (isEndpointProtected)
             {
                 await Auth.AddAuthorizationHeader(client, loginChallengeRequired);
             }

@@ -49,19 +49,18 @@ namespace TalteNex.Basics.io
         public static T DeserializeObject<T>(string payload)
         {
             if (payload == null) return default;
-            var str = payload.ToString();
 
             if (typeof(T) == typeof(string))
             {
-                return (T)(object)str;
+                return (T)(object)payload;
             }
             
             if (typeof(T).IsPrimitive)
             {
-                return (T)Convert.ChangeType(str, typeof(T));
+                return (T)Convert.ChangeType(payload, typeof(T));
             }
 
-            return JsonConvert.DeserializeObject<T>(str);
+            return JsonConvert.DeserializeObject<T>(payload);
         }
     }
 }

@@ -4,5 +4,5 @@ public class IncomingMessage
 {
     public string Id;
     public string Action;
-    public object? Payload;
+    public object Payload;
 }
