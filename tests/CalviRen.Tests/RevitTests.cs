@@ -17,7 +17,7 @@ using Xunit;
 
 namespace CalviRen.Tests
 {
-    public class RevitJobsTests
+    public class RevitTests
     {
         static List<T> All<T>(Document doc) where T : Element => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToList();
 

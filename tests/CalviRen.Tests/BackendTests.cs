@@ -19,7 +19,7 @@ using Xunit;
 
 namespace CalviRen.Tests
 {
-    public class BackendJobsTests
+    public class BackendTests
     {
         private const string FAMILIES = "RevitFamilies/2023/GARSATRO/";
         private static readonly DateTime March1 = new DateTime(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc);
